@@ -463,7 +463,7 @@ namespace GARTARO.CameraSdk
             return value;
         }
 
-        private static ValueRect ConvertFrom(CsC_ValueRect c_rect)
+        internal static ValueRect ConvertFrom(CsC_ValueRect c_rect)
         {
             return new ValueRect()
             {
@@ -492,7 +492,7 @@ namespace GARTARO.CameraSdk
             };
         }
 
-        private static ValueArea ConvertFrom(CsC_ValueArea c_area)
+        internal static ValueArea ConvertFrom(CsC_ValueArea c_area)
         {
             return new ValueArea()
             {
@@ -528,7 +528,7 @@ namespace GARTARO.CameraSdk
             };
         }
 
-        private static void ConvertFromTo(ValueRect rect, CsC_ValueRect c_rect)
+        internal static void ConvertFromTo(ValueRect rect, CsC_ValueRect c_rect)
         {
             if (null == rect)
             {
@@ -539,7 +539,7 @@ namespace GARTARO.CameraSdk
             ConvertFromTo(rect.Size, c_rect.size);
         }
 
-        private static void ConvertFromTo(ValuePoint point, CsC_ValuePoint c_point)
+        internal static void ConvertFromTo(ValuePoint point, CsC_ValuePoint c_point)
         {
             c_point.x = point?.X ?? 0;
             c_point.y = point?.Y ?? 0;

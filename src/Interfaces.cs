@@ -654,6 +654,16 @@ namespace GARTARO.CameraSdk
 
 
     /// <summary>
+    /// A media class that references a preview buffer and common image file metadata.
+    /// </summary>
+    public interface IPreview : IImageBufferFrame, IImageBuffer, IDisposable, IImageFileCommon
+    {
+    }
+
+
+
+
+    /// <summary>
     /// A media class that references a tile buffer and common image file metadata.
     /// </summary>
     public interface ITile : IImageBufferFrame, IImageBuffer, IDisposable, IImageFileCommon

@@ -48,7 +48,7 @@ namespace GARTARO.CameraSdk
             get
             {
                 UInt32 result;
-                SdkException.ThrowOnNonSuccess(Notifications.CsC_BaseEventType_GetId(mHandle, out result));
+                SdkException.ThrowOnNonSuccess(Notifications.CsC_BaseEventType_GetCategory(mHandle, out result));
                 return (EventCategory)result;
             }
 
