@@ -156,11 +156,5 @@ namespace GARTARO.CameraSdk
                 }
             }
         }
-
-        /// <returns>String representation</returns>
-        public override string ToString()
-        {
-            return $"GARTARO.CameraSdk.{nameof(StoredImageHandle)}: Id={Id} {Filename}";
-        }
     }
 }

@@ -84,6 +84,11 @@ namespace GARTARO.CameraSdk.Tests
 
                 live.Lightness = 0.25f;
                 Assert.Equal(0.25f, live.Lightness);
+                try
+                {
+                    while (true) listener.WaitForNotification(1).Dispose(); // the frames made before
+                }
+                catch (SdkException) { }
                 byte[] dark = NextFrame(listener, out frame);
                 Assert.True(dark.Sum(b => b) * 2 < bright.Sum(b => b));
 
