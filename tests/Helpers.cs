@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace GARTARO.CameraSdk.Tests
 {
@@ -22,6 +23,14 @@ namespace GARTARO.CameraSdk.Tests
                 }
                 ev.Dispose();
             }
+        }
+
+        /// <summary>The bytes of the buffer's native memory.</summary>
+        public static byte[] Bytes(IImageBuffer buffer)
+        {
+            var bytes = new byte[buffer.Data.Size];
+            Marshal.Copy(buffer.Data.Address, bytes, 0, bytes.Length);
+            return bytes;
         }
 
         public static PropertyValue Enum(long value)

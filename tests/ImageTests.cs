@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Xunit;
 using static GARTARO.CameraSdk.Tests.Helpers;
 
@@ -22,13 +21,6 @@ namespace GARTARO.CameraSdk.Tests
                     return added.StoredImageHandle;
                 }
             }
-        }
-
-        private static byte[] Bytes(IImageBuffer buffer)
-        {
-            var bytes = new byte[buffer.Data.Size];
-            Marshal.Copy(buffer.Data.Address, bytes, 0, bytes.Length);
-            return bytes;
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Xunit;
 using static GARTARO.CameraSdk.Tests.Helpers;
 
@@ -45,8 +44,7 @@ namespace GARTARO.CameraSdk.Tests
             using (INotificationEvent ev = WaitFor(listener, EventType.CameraNewLiveViewImage))
             {
                 liveView = ev.LiveView;
-                var bytes = new byte[liveView.Data.Size];
-                Marshal.Copy(liveView.Data.Address, bytes, 0, bytes.Length);
+                byte[] bytes = Bytes(liveView);
                 liveView.Dispose();
                 return bytes;
             }
