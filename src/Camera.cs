@@ -310,7 +310,7 @@ namespace GARTARO.CameraSdk
                 System.Text.StringBuilder sbvalue = new System.Text.StringBuilder();
                 CsC_PropertyValue csval = new CsC_PropertyValue();
                 csval.mPresentationString = new CsC_String(sbvalue, gca);
-                csval.mString = new CsC_String(sbvalue, gca);
+                csval.mString = new CsC_String(new System.Text.StringBuilder(), gca);
                 ThrowOnNonSuccess(CInterface.Camera.CsC_Camera_Property(mCameraId, propertyId, csval));
                 return ConvertFrom(csval);
             }

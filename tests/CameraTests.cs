@@ -116,7 +116,9 @@ namespace GARTARO.CameraSdk.Tests
                     types.Add(spec.Value.Type);
                 }
                 Assert.Equal(17, types.Count);
-                Assert.Equal("ISO 100", camera.Property(PropertyId(camera, "ISO")).PresentationString);
+                PropertyValue iso = camera.Property(PropertyId(camera, "ISO"));
+                Assert.Equal("ISO 100", iso.PresentationString);
+                Assert.Equal("", iso.StringValue);
             }
         }
 
