@@ -9,38 +9,38 @@ namespace GARTARO.CameraSdk.CInterface
 		//
 		// Camera Connections
 		//
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_OpenUsb(out int cameraId, string serialNumber, string password);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_OpenIp(out int cameraId, string ipAddress, string password, int timeoutSecs);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_Close(int cameraId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_IsOpen(int cameraId, out byte isOpen);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_ConnectionType(int cameraId, out int connectionType);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_ListAvailable([In, Out] CsC_CameraList cameraList);
 
 
 		//
 		// Camera Properties
 		//
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_AllPropertyIds(int cameraId, CsC_UIntList propertyList);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_Property(int cameraId, uint propertyId, [In, Out] CsC_PropertyValue propertyValue);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_SetProperty(int cameraId, uint propertyId, [In] CsC_PropertyValue propertyValue);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_PropertySpec(
 			int cameraId,
 			uint propertyId,
@@ -51,38 +51,38 @@ namespace GARTARO.CameraSdk.CInterface
 		//
 		// Images 
 		//
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_TriggerCapture(int cameraId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_SetHostStorage(int cameraId, uint capacityMB);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_AllImages(int cameraId,
 			[In, Out] CsC_ImageList list,
 			[In, Out] CsC_StringFactory factory);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_UpdateCameraFirmware(int cameraId, Byte[] fwFileBuffer, ulong fwBufferSize);
 
 
 		//
 		// Transfer Data to and from Camera
 		//
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_UploadFile(int cameraId, uint fileId, string filePath);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_DownloadFile(int cameraId, uint fileId, string filePath);
 
 
 		//
 		// FeaturePack
 		//
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_EnableFeaturePack(int cameraId, Byte[] key, uint keyLength, out uint newProperties);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Camera_SupportsFeaturePackRequests(int cameraId, out byte supportsFeaturePack);
 
 

@@ -1,199 +1,198 @@
 using System;
 using System.Runtime.InteropServices;
-using static GARTARO.CameraSdk.CInterface.Notifications;
 
 namespace GARTARO.CameraSdk.CInterface
 {
 	internal static class Notifications
 	{
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_Create(out uint listenerId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_Destroy(uint listenerId);
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_EnableNotification(uint listenerId, IntPtr eventType);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_EnableCameraNotification(uint listenerId, int cameraId, IntPtr eventType);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_EnablePropertyNotification(uint listenerId, int cameraId, uint propertyId, byte isSpecificationChange);
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_DisableNotification(uint listenerId, IntPtr eventType);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_DisableCameraNotification(uint listenerId, int cameraId, IntPtr eventType);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_DisablePropertyNotification(uint listenerId, int cameraId, uint propertyId, byte isSpecificationChange);
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_EnableCatchAllNotifications(uint listenerId, byte enable);
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_WaitForNotification(uint listenerId, [In, Out] CsC_NotificationEventHandle notificationEvent, uint timeoutMs, CsC_StringFactory factory);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_FreeNotificationEvent(int handleId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_Listener_WakeUpWaitingThread(uint listenerId);
 
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_BasicImageInfo(int handleId, [In, Out] CsC_ImageFileBasicInfo info);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_Preview(int handleId, [In, Out] CsC_PreviewBuffer preview);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ReleasePreview(uint dataId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_Tile(int handleId, [In, Out] CsC_TileBuffer tile);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ReleaseTile(uint dataId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_LiveView(int handleId, [In, Out] CsC_LiveViewBuffer tile);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ReleaseLiveView(uint dataId);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_FullImage(int handleId, [In, Out] CsC_FullImageBuffer tile);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ReleaseFullImage(uint dataId);
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_StoredImageHandle(int handleId, [In, Out] CsC_StoredImageHandle item);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ImageFilename(int handleId, [In, Out] CsC_String filename);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_GetCameraInfo(int handleId, [In, Out] CsC_CameraInfo camInfo);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_NotificationEvent_ToString(int handleId, [In, Out] CsC_String desc);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_BaseEventType_GetId(System.IntPtr handle, out uint id);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_BaseEventType_GetName(System.IntPtr handle, [In, Out] CsC_String name);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern int CsC_BaseEventType_GetCategory(System.IntPtr handle, out uint category);
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_Invalid();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_ImageTransferBegin();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_ImageTransferProgress();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageReady();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraDisconnected();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraLiveViewStarted();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraLiveViewStopped();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraNewLiveViewImage();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraPropertyAdded();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraPropertyRemoved();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageAdded();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageRemoved();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageEdited();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageNewList();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraPreviewReady();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraTileReady();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_CameraImageBasicImageInfo();
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FirmwareTransferBegin();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FirmwareTransferProgress();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FirmwareTransferDone();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FirmwareTransferError();
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FileTransferBegin();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FileTransferProgress();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FileTransferDone();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_FileTransferError();
 
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_SdkWakeUp();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_SdkCameraFound();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_SdkCameraRemoved();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_SdkCameraOpened();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_EventType_SdkCameraClosed();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_PropertyEventType_PropertyValueChange();
 
-		[DllImport("CameraSdkCppBindingsForCs")]
+		[DllImport(CFunctions._BINDINGS_DLL_NAME)]
 		public static extern IntPtr CsC_PropertyEventType_PropertySpecificationChange();
 
 
