@@ -14,7 +14,7 @@ namespace GARTARO.CameraSdk
     {
         private static Dictionary<int, Camera> activeCameras = new Dictionary<int, Camera>();
 
-        private static void AddAsAvtive(Camera cam)
+        private static void AddAsActive(Camera cam)
         {
             lock (activeCameras)
             {
@@ -54,7 +54,7 @@ namespace GARTARO.CameraSdk
         private Camera(int cameraId)
         {
             mCameraId = cameraId;
-            AddAsAvtive(this);
+            AddAsActive(this);
         }
 
         ~Camera()
@@ -84,7 +84,7 @@ namespace GARTARO.CameraSdk
         {
             Byte open = 0;
             ThrowOnNonSuccess(CInterface.Camera.CsC_Camera_IsOpen(mCameraId, out open));
-            return open == 1;
+            return open == CFunctions.kTrue;
         }
 
         /// <returns>What kind of connection with the current camera is.</returns>
@@ -95,7 +95,7 @@ namespace GARTARO.CameraSdk
             ThrowOnNonSuccess(CInterface.Camera.CsC_Camera_ConnectionType(mCameraId, out result));
             if (!Enum.IsDefined(typeof(TetherConnection), result))
             {
-                throw new NotSupportedException(string.Format("Invalid connection-type return from camera-sdk: {0}", (int)result));
+                throw new NotSupportedException(string.Format("Invalid connection-type return from camera-sdk: {0}", result));
             }
             return (TetherConnection)result;
         }
@@ -126,7 +126,7 @@ namespace GARTARO.CameraSdk
                 string name = c.mName ?? "";
                 string sn = c.mSerialNum ?? "";
                 string ip = c.mIPv4 ?? "";
-                bool open = c.mIsOpen == 1;
+                bool open = c.mIsOpen == CFunctions.kTrue;
                 CameraDescriptor cd = new CameraDescriptor(conn, name, sn, open, ip);
                 ret.Add(cd);
             }
@@ -149,7 +149,7 @@ namespace GARTARO.CameraSdk
         /// </summary> 
         /// <param name="ipAddress">Host IP address of camera to connect to; e.g., "1.2.3.4", or the name of the camera of type "cameraname.local".</param>
         /// <param name="password">Authorization password</param>
-        /// <param name="timeoutSecs">Connection timeout; if <= 0 then default is used. Default is 20 seconds.</param>
+        /// <param name="timeoutSecs">Connection timeout; if &lt;= 0 then default is used. Default is 20 seconds.</param>
         /// <returns>Camera. Closed when the returned Camera is disposed.</returns>
         /// <exception cref="SdkException">Forwarded from CInterface.CsC_Camera_OpenIp</exception>
         public static Camera OpenIpCamera(string ipAddress, string password = null, int timeoutSecs = 0)
@@ -307,9 +307,8 @@ namespace GARTARO.CameraSdk
         {
             using (GcHandleCleaner gca = new GcHandleCleaner("Property"))
             {
-                System.Text.StringBuilder sbvalue = new System.Text.StringBuilder();
                 CsC_PropertyValue csval = new CsC_PropertyValue();
-                csval.mPresentationString = new CsC_String(sbvalue, gca);
+                csval.mPresentationString = new CsC_String(new System.Text.StringBuilder(), gca);
                 csval.mString = new CsC_String(new System.Text.StringBuilder(), gca);
                 ThrowOnNonSuccess(CInterface.Camera.CsC_Camera_Property(mCameraId, propertyId, csval));
                 return ConvertFrom(csval);
@@ -699,7 +698,7 @@ namespace GARTARO.CameraSdk
         {
             Byte sup = 0;
             ThrowOnNonSuccess(CInterface.Camera.CsC_Camera_SupportsFeaturePackRequests(mCameraId, out sup));
-            return sup == 1;
+            return sup == CFunctions.kTrue;
         }
     }
 }
