@@ -301,7 +301,7 @@ namespace GARTARO.CameraSdk
         /// Short form description of the message and basic of its contents.
         /// </summary>
         /// <returns>A string-form short descriptin of this message.</returns>
-        new string ToString();
+        string ToString();
     }
 
 
@@ -457,7 +457,7 @@ namespace GARTARO.CameraSdk
         /// Debug use, and in many cases in your own code.
         /// </summary>
         /// <returns>A string form summary of this media class' content.</returns>
-        new string ToString();
+        string ToString();
     }
 
 
@@ -638,8 +638,7 @@ namespace GARTARO.CameraSdk
         /// <summary>
         /// Requests that the camera delete the image represented by this media class.
         /// </summary>
-        void
-        DeleteImage();
+        void DeleteImage();
 
 
         /// <summary>
